@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace ValbeVel
+{
+    public class ViewCellTransparent : ViewCell
+    {
+        public ViewCellTransparent()
+        {
+        }
+    }
+}

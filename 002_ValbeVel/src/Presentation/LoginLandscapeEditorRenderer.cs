@@ -1,0 +1,17 @@
+using Android.Content;
+using Android.Views.InputMethods;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+
+namespace ValbeVel.Presentation
+{
+    public class LoginLandscapeEditorRenderer : EditorRenderer
+    {
+        protected override void OnElementChanged(ElementChangedEventArgs<Editor> e)
+        {
+            base.OnElementChanged(e);
+            if (Control != null)
+                Control.ImeOptions = ImeAction.NoExtractUi;
+        }
+    }
+}
