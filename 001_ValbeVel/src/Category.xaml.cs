@@ -260,7 +260,7 @@ namespace ValbeVel
 
                     if (CurVis.Parent is Layout)
                     {
-                        ((Layout)CurVis.Parent).RaiseChild(CurVis);
+                        ((Layout)CurVis.Parent).RaiseChild((View)CurVis);
                     }
 
                     if (CurVis == TopmostParent) break;

@@ -58,6 +58,15 @@ namespace ValbeVel
         {
         }
     }
+    /// <summary>
+    /// A MyCell row whose own background stays transparent; only the bound label colours mark it.
+    /// </summary>
+    public class MyCellTransparent : MyCell
+    {
+        public MyCellTransparent(NiceListView model, bool CanDelete) : base(model, CanDelete)
+        {
+        }
+    }
     public class MyEditCell : ViewCell
     {
         public MyEditCell(NiceListViewEditor model)

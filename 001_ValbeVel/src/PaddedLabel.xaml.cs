@@ -63,7 +63,11 @@ namespace ValbeVel
         {
             get { return LabelBox.LineBreakMode == LineBreakMode.WordWrap; }
 
-            set { LabelBox.LineBreakMode = value ? LineBreakMode.WordWrap : LineBreakMode.NoWrap; }
+            set
+            {
+                LabelBox.LineBreakMode = value ? LineBreakMode.WordWrap : LineBreakMode.NoWrap;
+                SizeFontToFitEffect.SetMultiLine(LabelBox, value);
+            }
         }
 
 

@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using Octane.Xamarin.Forms.VideoPlayer;
-using Octane.Xamarin.Forms.VideoPlayer.Controller;
 
 using Plugin.Media;
 using Plugin.Media.Abstractions;

@@ -1,4 +1,3 @@
-using ValbeVel.DependencyInterfaces;
 using Octane.Xamarin.Forms.VideoPlayer.Constants;
 using Octane.Xamarin.Forms.VideoPlayer.Events;
 
@@ -51,7 +50,7 @@ namespace ValbeVel
             layout.GestureRecognizers.Add(tapRecognizer);
 
             // Automatically size the font
-            Presentation.aPresentation.RefreshFontSize(gameTitle);
+            aPresentation.RefreshFontSize(gameTitle);
             _sound = DependencyService.Get<iSoundPlayer>();
             
 
@@ -69,7 +68,7 @@ namespace ValbeVel
 
         void TitleScreen_SizeChanged(object sender, EventArgs e)
         {
-            ValbeVel.Presentation.aPresentation.RefreshFontSize(gameTitle);
+            ValbeVel.aPresentation.RefreshFontSize(gameTitle);
         }
 
         void videoPlayer_PlayerStateChanged(object sender, VideoPlayerStateChangedEventArgs e)

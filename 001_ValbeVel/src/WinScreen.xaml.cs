@@ -1,4 +1,3 @@
-using ValbeVel.Qanda;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

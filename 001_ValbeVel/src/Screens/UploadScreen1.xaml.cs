@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ValbeVel.QuizExchange;
 using ValbeVel.QuizExchange.Models;
-using ValbeVel.Models;
 using ValbeVel.Translation;
 
 namespace ValbeVel.Screens

@@ -2,106 +2,33 @@ using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ValbeVel.Managers;
 using ValbeVel.QuizExchange.Models;
 using ValbeVel.Translation;
-using PromisedTask;
 using Acr.UserDialogs;
 
 
 namespace ValbeVel.Screens
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class UploadScreen2 : ContentPage
     {
         NiceListViewMultiSelectNoDelete topicList;
         NiceListViewMultiSelectNoDelete audienceList;
 
-
-        ExchangeManager exManager;
-
-        public UploadScreen2()
-        {
-            InitializeComponent();
-            BindingContext = this;
-            exManager = DependencyService.Get<ExchangeManager>();
-            TopicList.ItemsSource = exManager.AllTopics;
-            exManager.AllTopics.CollectionChanged += (sender, e) => { TopicList.ItemsSource = sender as List<Category>; };
-            AudienceList.ItemsSource = exManager.AllAudiences;
-            exManager.AllAudiences.CollectionChanged += (sender, e) => { AudienceList.ItemsSource = sender as List<Category>; };
-            BackButton.GestureRecognizers.Add(new TapGestureRecognizer
-            {
-                Command = new Command(async () => {
-
-                    await Navigation.PopAsync();
-                }),
-            });
-            topicList = TopicList;
-            topicList.Deleted += TopicList_Deleted;
-            audienceList = AudienceList;
-            audienceList.Deleted += AudienceList_Deleted;
-            AddAudienceButton.GestureRecognizers.Add(new TapGestureRecognizer
-            {
-                Command = new Command(() => {
-
-                    AddStuffToTheThing(newAudienceBox);                    
-                })
-            });
-            AddTopicButton.GestureRecognizers.Add(new TapGestureRecognizer
-            {
-                Command = new Command(() => {
-
-                    AddStuffToTheThing(newTopicBox);
-                })
-            });
-        }
-
-        public void authorBox_TextChanged(object sender, EventArgs arg)
-        {
-            exManager.authorCategory.SubCategories.Clear();
-            string selected = (sender as Entry).Text;
-            if (selected == "---Select Author---") return;
-            exManager.authorCategory.SubCategories.Add(new UploadSubCategory()
-            {
-                SelectedValue = selected
-            }); 
-        }
-
-        public void AudienceList_Deleted(Category obj)
-        {
-            exManager.DeleteCategory(Category.CategoryType.Audience, obj.Name);
-        }
-
-        public void TopicList_Deleted(Category obj)
-        {
-            exManager.DeleteCategory(Category.CategoryType.Normal, obj.Name);
-        }
-
-        public async void AddStuffToTheThing(Entry addBox)
-        {
-            string newName = addBox.Text ?? string.Empty;
-            addBox.Text = string.Empty;
-            var result = await exManager.AddNewCategory(newName);
-            switch (result)
-            {
-                case ExchangeManager.AddNewCategoryReturns.InvalidCategoryName:
-                    //Invalid name
-                    Utils.DisplayTranslatedAlert("Exchange_InvalidCategoryTitle", "Exchange_InvalidCategory");
-                    break;
-                case ExchangeManager.AddNewCategoryReturns.UnableToAuthenticate:
-                    //Do nothing and display nothing, because not being logged in is already handled.
-                    break;
-                case ExchangeManager.AddNewCategoryReturns.UnknownAtServer:
-                    //Failed for unknown reasons, just give generic error message for category
-                    Utils.DisplayTranslatedAlert("Exchange_CategoryFailTitle", "Exchange_CategoryFail");
-                    break;
-                case ExchangeManager.AddNewCategoryReturns.Success:
-                    //Yay, it worked.
-                    //Stops the client believing it's an existing name
-                    addBox.Text = string.Empty;
-                    break;
-            }
-        }
+        Grid navGrid;
+        Label BackButton;
+        Label GameTitle;
+        Label UploadButton;
+        Label TopicLabel;
+        NiceListViewMultiSelectNoDelete TopicList;
+        Entry newTopicBox;
+        Label AddTopicButton;
+        Label AudienceLabel;
+        NiceListViewMultiSelectNoDelete AudienceList;
+        Entry newAudienceBox;
+        Label AddAudienceButton;
+        Label AuthorLabel;
+        Entry authorBox;
+        BusyIndicator busyIndicator;
 
         private void InitializeComponent()
         {

@@ -11,7 +11,7 @@ namespace ValbeVel.Screens
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class UploadScreen2 : ContentPage
 	{
-		QuizExchange.QuizExchangeClient _quizExchange;
+		ValbeVel.QuizExchange.QuizExchangeClient _quizExchange;
 
 		Dictionary<long, string> _topicsList;
 		Dictionary<long, string> _audiencesList;
@@ -32,7 +32,7 @@ namespace ValbeVel.Screens
             InitializeComponent();
         }
 
-		public UploadScreen2(QuizExchange.QuizExchangeClient QuizExchangeClient, UploadPostBody uploadRequest)
+		public UploadScreen2(ValbeVel.QuizExchange.QuizExchangeClient QuizExchangeClient, UploadPostBody uploadRequest)
 		{
 			InitializeComponent();
 

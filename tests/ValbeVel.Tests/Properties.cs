@@ -1,0 +1,4 @@
+using Xunit;
+
+// Xamarin.Forms keeps its platform, DependencyService and Application in static state.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
