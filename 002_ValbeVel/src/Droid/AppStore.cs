@@ -13,6 +13,8 @@ using Xamarin.Forms;
 using Result = Android.App.Result;
 using Xamarin.InAppBilling;
 
+[assembly: Dependency(typeof(ValbeVel.Droid.AppStore))]
+
 namespace ValbeVel.Droid
 {
     class AppStore : cAppStore

@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using Android.Provider;
 using Environment = System.Environment;
+using Xamarin.Forms;
+
+[assembly: Dependency(typeof(ValbeVel.Droid.Storage))]
 
 namespace ValbeVel.Droid
 {

@@ -8,6 +8,8 @@ using System;
 
 using Android.Runtime;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ValbeVel.Droid.aPlatformSpecific))]
+
 namespace ValbeVel.Droid 
 {
     class aPlatformSpecific : Association.aPlatformSpecific

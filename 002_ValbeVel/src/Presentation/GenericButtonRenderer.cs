@@ -3,6 +3,8 @@ using Android.Widget;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(Button), typeof(ValbeVel.Presentation.GenericButtonRenderer))]
+
 namespace ValbeVel.Presentation
 {
     public class GenericButtonRenderer : ButtonRenderer

@@ -3,6 +3,8 @@ using Android.Views.InputMethods;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(Editor), typeof(ValbeVel.Presentation.LoginLandscapeEditorRenderer))]
+
 namespace ValbeVel.Presentation
 {
     public class LoginLandscapeEditorRenderer : EditorRenderer

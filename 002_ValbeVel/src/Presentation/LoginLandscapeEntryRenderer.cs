@@ -3,6 +3,8 @@ using Android.Views.InputMethods;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(Entry), typeof(ValbeVel.Presentation.LoginLandscapeEntryRenderer))]
+
 namespace ValbeVel.Presentation
 {
     public class LoginLandscapeEntryRenderer : EntryRenderer
