@@ -383,9 +383,19 @@ namespace Android.Host
         public Screen(Application app)
         {
             _app = app;
-            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, args) => _dialogs.Add(args));
-            MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (page, args) => _dialogs.Add(args));
-            MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, args) => _dialogs.Add(args));
+            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, Show);
+            MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, Show);
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, Show);
+        }
+
+        /// <summary>
+        /// As on Android, a dialog shows only for a page that is still on the screen's navigation
+        /// stack; one from a page already gone is never shown or answered.
+        /// </summary>
+        void Show(Page page, object dialog)
+        {
+            if (page == _app.MainPage || (_app.MainPage is NavigationPage navigation && navigation.Navigation.NavigationStack.Contains(page)))
+                _dialogs.Add(dialog);
         }
 
         public void Dispose()
@@ -462,6 +472,11 @@ namespace Android.Host
             {
                 foreach (var row in Rows(list))
                 {
+                    if (row.Header is ViewCell header && header.View != null)
+                    {
+                        screen.AppendLine(string.Format("     {0}- group {1}", new string(' ', depth * 2 + 2), row.Group + 1));
+                        Show(header.View, depth + 2, names, screen);
+                    }
                     string menu = row.Cell.ContextActions.Count > 0 ? "  (menu: " + string.Join(", ", row.Cell.ContextActions.Select(m => m.Text)) + ")" : "";
                     screen.AppendLine(string.Format("     {0}- row {1}{2}", new string(' ', depth * 2 + 2), row.Label, menu));
                     if (row.Cell is ViewCell viewCell && viewCell.View != null)
@@ -543,7 +558,7 @@ namespace Android.Host
         sealed class Row
         {
             public int Group, Index;
-            public Cell Cell;
+            public Cell Cell, Header;
             public string Label;
         }
 
@@ -560,7 +575,7 @@ namespace Android.Host
             {
                 var group = items.GetGroup(g);
                 for (int i = 0; i < group.Count; i++)
-                    yield return new Row { Group = g, Index = i, Cell = group[i], Label = group.Name + " " + (i + 1) };
+                    yield return new Row { Group = g, Index = i, Cell = group[i], Header = i == 0 ? group.HeaderContent : null, Label = (g + 1) + "." + (i + 1) };
             }
         }
 

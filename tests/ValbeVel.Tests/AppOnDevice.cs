@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Android.Host;
 using ValbeVel.Droid;
+using Xamarin.InAppBilling;
 
 namespace ValbeVel.Tests
 {
@@ -14,9 +15,18 @@ namespace ValbeVel.Tests
         readonly string _home = Directory.CreateTempSubdirectory("valbevel").FullName;
         readonly string _previousHome = Environment.GetEnvironmentVariable("HOME");
         readonly AndroidDevice _device;
+        readonly Purchase _subscription;
 
-        public AppOnDevice()
+        /// <summary>
+        /// Subscribed: the store holds a yearly subscription bought today (only tests can add one).
+        /// </summary>
+        public AppOnDevice(bool subscribed = false)
         {
+            if (subscribed)
+            {
+                _subscription = new Purchase { ProductId = "com.velroza.valbevel.purchases.subscription.duration1year", PurchaseTime = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() };
+                InAppBillingHandler.Owned.Add(_subscription);
+            }
             Environment.SetEnvironmentVariable("HOME", _home);
             var output = new StringWriter();
             _device = AndroidDevice.Launch(typeof(MainActivity), output, 0.3);
@@ -35,8 +45,19 @@ namespace ValbeVel.Tests
             return Screen;
         }
 
+        /// <summary>
+        /// Lets the app run until the screen shows the text, such as after a request to the exchange.
+        /// </summary>
+        public string WaitFor(string text)
+        {
+            for (int i = 0; i < 50 && !Screen.Contains(text); i++)
+                Do("wait 0.2");
+            return Screen;
+        }
+
         public void Dispose()
         {
+            InAppBillingHandler.Owned.Remove(_subscription);
             _device.Dispose();
             Environment.SetEnvironmentVariable("HOME", _previousHome);
             Directory.Delete(_home, true);

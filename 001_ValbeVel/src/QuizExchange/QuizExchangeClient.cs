@@ -83,7 +83,11 @@ namespace ValbeVel.QuizExchange
             // Setup client for long ranging services
             _client = new HttpClient();
             _client.MaxResponseContentBufferSize = Int32.MaxValue;
-            _client.BaseAddress = new Uri(QUIZ_EXCHANGE_URL);
+            // Set once: HttpClient takes no new timeout after its first request. Uploads need the longest.
+            _client.Timeout = new TimeSpan(0, 5, 0);
+            // QUIZ_EXCHANGE_URL in the environment points the client at another exchange, such as one on this machine.
+            var exchangeUrl = Environment.GetEnvironmentVariable("QUIZ_EXCHANGE_URL");
+            _client.BaseAddress = new Uri(string.IsNullOrEmpty(exchangeUrl) ? QUIZ_EXCHANGE_URL : exchangeUrl);
             _client.DefaultRequestHeaders.Accept.Add(
                 new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
 
@@ -150,8 +154,6 @@ namespace ValbeVel.QuizExchange
                 {
                     AuthoriseClient(_client, ListName);
 
-                    _client.Timeout = new TimeSpan(0, 1, 0);
-
                     HttpResponseMessage response = await _client.GetAsync(ListName + "/" + ParentId.ToString());
 
                     if (response.IsSuccessStatusCode)
@@ -186,7 +188,6 @@ namespace ValbeVel.QuizExchange
             try
             {
                 SearchResults.Clear();
-                _client.Timeout = new TimeSpan(0, 1, 0);
 
                 var postBody = new SearchPostBody(TopicFilter, AudienceFilter, SearchTerms, aSettings.GetUniqueInstallationID());
                 var stringPostBody = new StringContent(JsonConvert.SerializeObject(postBody), Encoding.UTF8, "application/json");
@@ -233,8 +234,6 @@ namespace ValbeVel.QuizExchange
             try
             {
                 AuthoriseClient(_client, "Download");
-
-                _client.Timeout = new TimeSpan(0, 2, 0);
 
                 HttpResponseMessage response = await _client.GetAsync("Download/" + QuizId.ToString() + "/" + aSettings.GetUniqueInstallationID());
 
@@ -286,7 +285,6 @@ namespace ValbeVel.QuizExchange
                 var stringPostBody = new StringContent(JsonConvert.SerializeObject(uploadRequest), Encoding.UTF8, "application/json");
 
                 AuthoriseClient(_client, "Upload");
-                _client.Timeout = new TimeSpan(0, 5, 0);
                 HttpResponseMessage response = await _client.PostAsync("Upload", stringPostBody);
 
                 if (response.IsSuccessStatusCode)

@@ -57,20 +57,20 @@ namespace ValbeVel.Screens
         private void ParseQuestions(string QuizFile, ObservableCollection<Grouping<string, KeyValuePair<string, string>>> questions)
         {
             questions.Clear();
-            var gameElements = XDocument.Parse(QuizFile).Descendants(XName.Get("category", "http://valbevel.velroza.com.au/serialization/game"));
+            var gameElements = XDocument.Parse(QuizFile).Descendants(XName.Get("category", "http://valbevel.velroza.example/serialization/game"));
             foreach (var element in gameElements)
             {
-                string title = element.Descendants(XName.Get("name", "http://valbevel.velroza.com.au/serialization/game")).First().Value;
+                string title = element.Descendants(XName.Get("name", "http://valbevel.velroza.example/serialization/game")).First().Value;
                 var questionList = new List<KeyValuePair<string, string>>();
-                foreach (var question in element.Descendants(XName.Get("question", "http://valbevel.velroza.com.au/serialization/game")))
+                foreach (var question in element.Descendants(XName.Get("question", "http://valbevel.velroza.example/serialization/game")))
                 {
-                    var q = question.Descendants(XName.Get("text", "http://valbevel.velroza.com.au/serialization/game")).First().Value;
+                    var q = question.Descendants(XName.Get("text", "http://valbevel.velroza.example/serialization/game")).First().Value;
                     if (q.StartsWith("image:"))
                     {
                         q = "[image]";
                     }
                     
-                    questionList.Add(new KeyValuePair<string, string>(q, question.Descendants(XName.Get("answer", "http://valbevel.velroza.com.au/serialization/game")).First().Value));
+                    questionList.Add(new KeyValuePair<string, string>(q, question.Descendants(XName.Get("answer", "http://valbevel.velroza.example/serialization/game")).First().Value));
                 }
                 var category = new Grouping<string, KeyValuePair<string, string>>(title, questionList);
                 questions.Add(category);
