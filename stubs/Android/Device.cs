@@ -61,6 +61,9 @@ namespace Android.Host
         /// </summary>
         public static AndroidDevice Launch(Type activityType, TextWriter output, double idleSeconds = 0.5)
         {
+            // Timers and network answers come back on pool threads: keep some free for them.
+            ThreadPool.GetMinThreads(out int workers, out int io);
+            ThreadPool.SetMinThreads(Math.Max(workers, 8), io);
             // Android gives an app a home of its own as its personal folder; here that is $HOME.
             Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Environment.GetEnvironmentVariable("HOME"));
             var device = new AndroidDevice(output, TimeSpan.FromSeconds(idleSeconds));
@@ -185,8 +188,15 @@ namespace Android.Host
         public void Post(Action action)
         {
             Interlocked.Increment(ref _pending);
-            if (!_queue.TryAdd(action))
+            try
+            {
+                _queue.Add(action);
+            }
+            catch (InvalidOperationException)
+            {
+                // The device is off: work posted now is never run.
                 Interlocked.Decrement(ref _pending);
+            }
         }
 
         public override void Post(SendOrPostCallback d, object state)
@@ -270,10 +280,13 @@ namespace Android.Host
         }
     }
 
+    /// <summary>
+    /// Animation frames, sixty a second on the main thread while an animation runs.
+    /// </summary>
     sealed class DeviceTicker : Ticker
     {
         readonly MainLoop _loop;
-        Timer _timer;
+        int _run;
 
         public DeviceTicker(MainLoop loop)
         {
@@ -282,13 +295,18 @@ namespace Android.Host
 
         protected override void EnableTimer()
         {
-            _timer = new Timer(_ => _loop.Post(() => SendSignals()), null, 16, 16);
+            int run = ++_run;
+            _loop.StartTimer(TimeSpan.FromMilliseconds(16), () =>
+            {
+                if (run != _run) return false;
+                SendSignals();
+                return true;
+            });
         }
 
         protected override void DisableTimer()
         {
-            _timer?.Dispose();
-            _timer = null;
+            _run++;
         }
     }
 
@@ -633,15 +651,36 @@ namespace Android.Host
         }
 
         /// <summary>
-        /// The element under the finger and then its parents, as far as one takes the touch.
+        /// A finger on the middle of the element: the topmost visible view there, and then its
+        /// parents, as far as one takes the touch.
         /// </summary>
         static IEnumerable<Element> Touched(Element element)
         {
+            if (element is VisualElement target)
+            {
+                Rectangle bounds = Bounds(target);
+                Point middle = new Point(bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2);
+                VisualElement under;
+                while ((under = ((IElementController)element).LogicalChildren.OfType<VisualElement>()
+                    .LastOrDefault(child => child.IsVisible && Bounds(child).Contains(middle))) != null)
+                    element = under;
+            }
             for (Element e = element; e != null && !(e is Page); e = e.Parent)
             {
                 if (e is VisualElement visual && !visual.IsEnabled) yield break;
                 if (!(e is VisualElement input && input.InputTransparent)) yield return e;
             }
+        }
+
+        static Rectangle Bounds(VisualElement element)
+        {
+            double x = 0, y = 0;
+            for (Element e = element; e is VisualElement visual && !(e is Page); e = e.Parent)
+            {
+                x += visual.X + visual.TranslationX;
+                y += visual.Y + visual.TranslationY;
+            }
+            return new Rectangle(x, y, element.Width, element.Height);
         }
 
         static void Tap(Element element)
@@ -673,10 +712,14 @@ namespace Android.Host
             var input = element as InputView ?? Descendants(element).OfType<InputView>().FirstOrDefault();
             if (input == null) throw new ArgumentException("no text box there");
             SetFocus(input, true);
-            input.Text = text;
-            if (input is Entry entry) ((IEntryController)entry).SendCompleted();
-            if (input is Editor editor) ((IEditorController)editor).SendCompleted();
-            SetFocus(input, false);
+            // The keys come after what focusing set in motion on the main thread.
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                input.Text = text;
+                if (input is Entry entry) ((IEntryController)entry).SendCompleted();
+                if (input is Editor editor) ((IEditorController)editor).SendCompleted();
+                SetFocus(input, false);
+            });
         }
 
         static IEnumerable<Element> Descendants(Element element)

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Android.Host;
 using ValbeVel.Droid;
 using Xamarin.InAppBilling;
@@ -14,7 +15,7 @@ namespace ValbeVel.Tests
     {
         readonly string _home = Directory.CreateTempSubdirectory("valbevel").FullName;
         readonly string _previousHome = Environment.GetEnvironmentVariable("HOME");
-        readonly AndroidDevice _device;
+        AndroidDevice _device;
         readonly Purchase _subscription;
 
         /// <summary>
@@ -28,9 +29,33 @@ namespace ValbeVel.Tests
                 InAppBillingHandler.Owned.Add(_subscription);
             }
             Environment.SetEnvironmentVariable("HOME", _home);
+            Start();
+        }
+
+        void Start()
+        {
             var output = new StringWriter();
             _device = AndroidDevice.Launch(typeof(MainActivity), output, 0.3);
             Screen = output.ToString();
+        }
+
+        /// <summary>
+        /// Ends the app and starts it again on the same files.
+        /// </summary>
+        public string Restart()
+        {
+            _device.Dispose();
+            Start();
+            return Screen;
+        }
+
+        /// <summary>
+        /// The number of the first element on the screen whose line holds the text.
+        /// </summary>
+        public string Number(string text)
+        {
+            string line = Screen.Split('\n').First(l => l.Contains(text) && l.TrimStart().Length > 0 && char.IsDigit(l.TrimStart()[0]));
+            return line.Trim().Split(' ')[0];
         }
 
         /// <summary>What the device printed for the last command, ending with the screen.</summary>

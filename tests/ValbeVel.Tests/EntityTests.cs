@@ -13,6 +13,7 @@ namespace ValbeVel.Tests
             category.Title = "Rivers";
             for (int i = 0; i < eCategory.QUESTIONS_PER_CATEGORY; i++)
                 category.SetQuestion(i, "Question " + i, "Answer " + i);
+            category.SetQuestion(3, "Question 3", "Answer 3", 750);
             game.AddCategory().Title = "Empty";
             return game;
         }
@@ -32,6 +33,7 @@ namespace ValbeVel.Tests
             Assert.Equal(new[] { 0, 1 }, loaded.Categories.ConvertAll(c => c.CategoryIndex));
             Assert.Equal(game.Categories[0].Questions, loaded.Categories[0].Questions);
             Assert.Equal(game.Categories[0].Answers, loaded.Categories[0].Answers);
+            Assert.Equal(new[] { 100, 200, 300, 750, 500 }, loaded.Categories[0].Points);
             Assert.All(loaded.Categories[0]._questionsAvailable, Assert.True);
             Assert.All(loaded.Categories[1]._questionsAvailable, Assert.False);
             Assert.False(loaded.ChangesMade);

@@ -175,15 +175,15 @@ namespace ValbeVel.Entity
                         // unplayable from Initialise.
                         if (questionIndex < eCategory.QUESTIONS_PER_CATEGORY) // Only parse the correct amount of questions, ignore everything else
                         {
-                            // Points are read from an attribute named points in the game
-                            // namespace; without one, the position-based defaults apply, so the
-                            // fourth question gets 400.
-                            if (item.HasAttributes && item.Attributes(XName.Get("points", "http://valbevel.velroza.example/serialization/game")).Count() > 0)
+                            // Points are read from the points attribute, which Serialize writes
+                            // without a namespace; without one, the position-based defaults apply,
+                            // so the fourth question gets 400.
+                            if (item.HasAttributes && item.Attributes("points").Count() > 0)
                             {
                                 newCategory.SetQuestion(questionIndex,
                                                 item.Element(XName.Get("text", "http://valbevel.velroza.example/serialization/game")).Value,
                                                 item.Element(XName.Get("answer", "http://valbevel.velroza.example/serialization/game")).Value,
-                                                int.Parse(item.Attribute(XName.Get("points", "http://valbevel.velroza.example/serialization/game")).Value));
+                                                int.Parse(item.Attribute("points").Value));
                             }
                             else
                             {
