@@ -396,6 +396,7 @@ namespace Android.Host
         readonly List<object> _dialogs = new List<object>();
         readonly HashSet<Page> _hooked = new HashSet<Page>();
         List<Element> _numbered = new List<Element>();
+        Dictionary<Element, string> _names = new Dictionary<Element, string>();
         Page _current;
 
         public Screen(Application app)
@@ -469,7 +470,7 @@ namespace Android.Host
         public string Render()
         {
             var screen = new StringBuilder();
-            var names = Names();
+            var names = _names = Names();
             _numbered = new List<Element>();
             screen.AppendLine("== " + (_current == null ? "(no page)" : _current.GetType().Name) + " ==");
             if (_current != null)
@@ -644,8 +645,7 @@ namespace Android.Host
                 return _numbered[number - 1];
             }
             Render();
-            var names = Names();
-            Element found = _numbered.FirstOrDefault(e => names.TryGetValue(e, out string name) && name == target);
+            Element found = _numbered.FirstOrDefault(e => _names.TryGetValue(e, out string name) && name == target);
             if (found == null) throw new ArgumentException("no element named " + target + " on the screen");
             return found;
         }
