@@ -148,9 +148,22 @@ namespace ValbeVel
             QuestionClosed(question);
         }
 
+        // The exchange client outlives this board: a delete result reaches only the board showing.
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            if (_quizExchange != null)
+            {
+                _quizExchange.QuizDeleteResult -= _quizExchange_QuizDeleteResult;
+                _quizExchange.QuizDeleteResult += _quizExchange_QuizDeleteResult;
+            }
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            if (_quizExchange != null)
+                _quizExchange.QuizDeleteResult -= _quizExchange_QuizDeleteResult;
         }
 
         void Board_SizeChanged(object sender, EventArgs e)
@@ -214,6 +227,7 @@ namespace ValbeVel
             _state.Game.DeleteCategory(category);
             SetUpCategories(_state.Game.Categories);
             busy.IsVisible = false;
+            UpdateButtonAvailability();
         }
 
         private async void SaveTapRecognizer_Tapped(object sender, EventArgs e)
@@ -284,7 +298,8 @@ namespace ValbeVel
                 btnQuizExchangeDelete.IsEnabled = false;
                 _quizExchange.DeleteQuiz(_state.Game);
             }
-            UpdateButtonAvailability();
+            else
+                UpdateButtonAvailability();
         }
 
         private async void _quizExchange_QuizDeleteResult(Boolean Success)
@@ -345,6 +360,7 @@ namespace ValbeVel
         {
             layoutGrid.Children.Clear();
             layoutGrid.ColumnDefinitions.Clear();
+            _categories.Clear();
             int colNum = 0;
 
             // Create columns, 1 per category

@@ -117,7 +117,7 @@ namespace ValbeVel
                 if (DependencyService.Get<iStorage>().GetTeamGroupsList().Contains(this.txtGroupName.Text.Trim()))
                 {
                     //need to ask about overwrite
-                    if (this.txtGroupName.Text.Equals(this._originalGroupName))
+                    if (this.txtGroupName.Text.Trim().Equals(this._originalGroupName))
                     {//no message required, overwriting what's being edited
                         performsave = true;
                     }
@@ -152,7 +152,7 @@ namespace ValbeVel
         private void UpdateButtonAvailability()
         {
             btnAddTeam.TextColor = TeamsList.ItemsSource.Count < 8 ? aPresentation.BUTTON_ENABLED : aPresentation.BUTTON_DISABLED;
-            _canSave = TeamsList.ItemsSource.Count > 0 &&  TeamsList.ItemsSource.Count <= 8 && TeamsList.ItemsSource[0].Trim() != "" && !string.IsNullOrEmpty(this.txtGroupName.Text) && this.txtGroupName.Text.Length > 0;
+            _canSave = TeamsList.ItemsSource.Count > 0 &&  TeamsList.ItemsSource.Count <= 8 && TeamsList.ItemsSource[0].Trim() != "" && !string.IsNullOrWhiteSpace(this.txtGroupName.Text) && this.txtGroupName.Text.Length > 0;
             SaveButton.TextColor = _canSave ? aPresentation.BUTTON_ENABLED : aPresentation.BUTTON_DISABLED;
         }
         #endregion

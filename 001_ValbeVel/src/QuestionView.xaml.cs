@@ -291,6 +291,7 @@ namespace ValbeVel
                 if (smallestPinch < 0.91)
                     {
                         Forfeit();
+                        smallestPinch = double.NaN; // NaN passes neither test, so one pinch forfeits once
                     }
 
                     if (e.Scale < smallestPinch)

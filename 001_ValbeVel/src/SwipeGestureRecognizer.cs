@@ -14,7 +14,7 @@ namespace ValbeVel
 
         void SwipeGestureRecognizer_PanUpdated(object sender, PanUpdatedEventArgs e)
         {
-            if ((e.TotalY > -5   | (e.TotalY < 5)))
+            if ((e.TotalY > -5   & (e.TotalY < 5)))
             {
                 if (e.TotalX > SWIPE_THRESHOLD)
                 {
@@ -26,7 +26,7 @@ namespace ValbeVel
                 }
             }
 
-            if ((e.TotalX > -5 | (e.TotalX < 5)))
+            if ((e.TotalX > -5 & (e.TotalX < 5)))
             {
                 if (e.TotalY > SWIPE_THRESHOLD)
                 {

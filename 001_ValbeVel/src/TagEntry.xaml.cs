@@ -41,7 +41,7 @@ namespace ValbeVel
         {
             if(!string.IsNullOrEmpty(NewTag))
             {
-                if(!_tags.ContainsInsensitive(NewTag))
+                if(!_tags.ContainsInsensitive(NewTag.Trim()))
                 {
                     _tags.Add(NewTag.Trim());
                     TagList.Children.Add(BuildTagRepresentation(NewTag));

@@ -70,9 +70,13 @@ namespace ValbeVel
 
 
 
+		// While points are still counting up, more points are added to where they end; the last count to finish shows the total.
+		private int _finalScore;
+		private int _counting;
+
 		public async void AddPoints(int PointsToAdd)
 		{
-			int finalScore = this.Score + PointsToAdd;
+			_finalScore = (_counting++ > 0 ? _finalScore : this.Score) + PointsToAdd;
 			int scoreLength = this.Score.ToString().Length;
 			int step = 7;
 			int incrementer = PointsToAdd < 0 ? step * -1 : step;
@@ -94,7 +98,8 @@ namespace ValbeVel
 				await Task.Delay(10);
 			}
 
-			this.Score = finalScore;
+			if (--_counting == 0)
+				this.Score = _finalScore;
 		}
 
 	}

@@ -90,6 +90,8 @@ namespace ValbeVel
         /// </summary>
         async void ShowGame(bool Tapped)
         {
+            if (_exiting)
+                return;
             _exiting = true;
             await Task.Delay(1);
             // Stop the video.
@@ -108,7 +110,7 @@ namespace ValbeVel
                 if(e.CurrentTime.TotalSeconds > 19)
                 {
                     _endingCued = true;
-                    await Task.Delay((int)(e.Duration.TotalMilliseconds - e.CurrentTime.TotalMilliseconds) - 200);
+                    await Task.Delay(Math.Max(0, (int)(e.Duration.TotalMilliseconds - e.CurrentTime.TotalMilliseconds) - 200));
                     if (!_exiting)
                         _sound.PlaySound("titleScreenEnding");
                 }

@@ -47,8 +47,7 @@ namespace ValbeVel
             try
             {
                 var ImageData = Convert.FromBase64String(base64picture);
-                var imageStream = new MemoryStream(ImageData);
-                return ImageSource.FromStream(() => imageStream);
+                return ImageSource.FromStream(() => new MemoryStream(ImageData));
             }
             catch (Exception ex)
             {

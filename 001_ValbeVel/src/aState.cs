@@ -112,7 +112,7 @@ namespace ValbeVel
 
             aState ret = null;
             bool Stale = false;
-            var CurrentSerialization = Serialization.Split(Environment.NewLine.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+            var CurrentSerialization = Serialization.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
             try
             {
                 // Has the user waited too long before re-connecting to their device?

@@ -7,7 +7,7 @@
  * list rows too, and the alerts, prompts and action sheets waiting for an answer.
  *
  * Touch commands, one a line: tap N|NAME, type N|NAME TEXT, pick N|NAME ITEM, menu N|NAME ITEM
- * ACTION, pinch N|NAME, swipe N|NAME left|right|up|down, answer accept|cancel|TEXT, back,
+ * ACTION, pinch N|NAME, swipe N|NAME left|right|up|down|left-up..., answer accept|cancel|TEXT, back,
  * wait SECONDS, show.
  */
 using System;
@@ -771,7 +771,9 @@ namespace Android.Host
                 var center = new Point(0.5, 0.5);
                 IPinchGestureController controller = pinch;
                 controller.SendPinchStarted(e, center);
-                controller.SendPinch(e, 0.8, center);
+                // A closing pinch reports its scale since the last update, more than once.
+                controller.SendPinch(e, 0.9, center);
+                controller.SendPinch(e, 0.9, center);
                 controller.SendPinchEnded(e);
                 return;
             }
@@ -779,9 +781,9 @@ namespace Android.Host
 
         static void Swipe(Element element, string direction)
         {
-            double x = direction == "left" ? -100 : direction == "right" ? 100 : 0;
-            double y = direction == "up" ? -100 : direction == "down" ? 100 : 0;
-            if (x == 0 && y == 0) throw new ArgumentException("swipe left, right, up or down");
+            double x = direction.Contains("left") ? -100 : direction.Contains("right") ? 100 : 0;
+            double y = direction.Contains("up") ? -100 : direction.Contains("down") ? 100 : 0;
+            if (x == 0 && y == 0) throw new ArgumentException("swipe left, right, up or down, or across as left-up");
             foreach (Element e in Touched(element))
             {
                 var pan = (e as View)?.GestureRecognizers.OfType<PanGestureRecognizer>().FirstOrDefault();

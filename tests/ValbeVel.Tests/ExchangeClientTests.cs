@@ -90,7 +90,9 @@ namespace ValbeVel.Tests
                 }
 
                 Assert.Equal(3, Categories(client, 1).Count);
-                Assert.Equal(new[] { "General Knowledge", "Science", "History" }, Categories(new QuizExchangeClient(), 1).Values);
+                var later = new QuizExchangeClient();
+                Assert.Equal(new[] { "General Knowledge", "Science", "History" }, Categories(later, 1).Values);
+                Assert.Equal(3, later.Categories.Count);
             }
         }
     }

@@ -94,15 +94,25 @@ namespace ValbeVel.Tests
         [Fact]
         public void OpeningAResultAsASubscriberPreviewsTheQuiz()
         {
-            using (var exchange = new ExchangeOnLoopback())
+            var exchange = new ExchangeOnLoopback();
             using (var app = new AppOnDevice(subscribed: true))
             {
-                string screen = OpenSampleQuiz(app);
+                string screen;
+                using (exchange)
+                {
+                    screen = OpenSampleQuiz(app);
 
-                Assert.Contains("Label \"What is the capital of France?\"", screen);
-                Assert.Contains("Label \"Paris\"", screen);
-                Assert.Contains("Label \"Africa\"", screen);
-                Assert.Contains("- row 3.5", screen);
+                    Assert.Contains("Label \"What is the capital of France?\"", screen);
+                    Assert.Contains("Label \"Paris\"", screen);
+                    Assert.Contains("Label \"Africa\"", screen);
+                    Assert.Contains("- row 3.5", screen);
+                    app.Do("tap BackButton");
+                }
+
+                // A download that fails opens no preview.
+                screen = app.Do("pick resultsList World Capitals", "wait 1");
+                Assert.Contains("== SearchResultsScreen ==", screen);
+                Assert.DoesNotContain("searchingIndicator", screen);
             }
         }
 
@@ -205,6 +215,8 @@ namespace ValbeVel.Tests
             using (var exchange = new ExchangeOnLoopback())
             using (var app = new AppOnDevice(subscribed: true))
             {
+                SaveOwnGame(app, "Bird Song", DateTime.UtcNow);
+                app.Do("tap CancelButton");
                 SaveOwnGame(app, "Animal Magic", DateTime.UtcNow);
                 var game = eGame.Deserialise(Storage.LoadGame("Animal Magic"));
                 exchange.Upload(new UploadPostBody
@@ -220,6 +232,7 @@ namespace ValbeVel.Tests
 
                 Assert.Empty(exchange.Search("Wild"));
                 Assert.Equal(DateTime.MinValue, eGame.Deserialise(Storage.LoadGame("Animal Magic")).UploadDate);
+                Assert.True(eGame.Deserialise(Storage.LoadGame("Bird Song")).UploadDate > DateTime.MinValue);
             }
         }
     }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using ValbeVel.Control;
 using ValbeVel.Entity;
 using Xamarin.Forms;
@@ -69,6 +70,12 @@ namespace ValbeVel.Tests
                 Assert.Equal("Wild Animals", animals.Title);
                 Assert.Equal(("Which cat has stripes?", "The tiger", 150), (animals.Questions[0], animals.Answers[0], animals.Points[0]));
                 Assert.Equal(("image:AQID", "Eight"), (animals.Questions[1], animals.Answers[1]));
+
+                // Each load of a picture reads the stream afresh.
+                var source = (StreamImageSource)aPresentation.ImageFromBase64("AQID");
+                for (int i = 0; i < 2; i++)
+                    using (var stream = source.Stream(CancellationToken.None).Result)
+                        Assert.Equal(3, stream.Read(new byte[4], 0, 4));
             }
         }
 
@@ -79,6 +86,7 @@ namespace ValbeVel.Tests
             {
                 app.Do("tap AddGameButton", "tap btnAddCategory");
                 Assert.Equal(4, app.Screen.Split('\n').Count(line => line.Contains("_titleLabel PaddedTextbox \"Category 1\"")));
+                Assert.DoesNotContain("_deleteButton", app.Do("swipe " + app.Number("_titleLabel PaddedTextbox") + " left-down"));
                 app.Do("swipe " + app.Number("_titleLabel PaddedTextbox") + " left", "tap _deleteButton");
                 Assert.Equal(3, app.Screen.Split('\n').Count(line => line.Contains("_titleLabel PaddedTextbox")));
 
@@ -140,16 +148,16 @@ namespace ValbeVel.Tests
                 Answer(app, "Cid", "300", "IncorrectImage");
                 Assert.Contains("ScoreLabel Label \"-300\"", app.Screen);
 
+                Answer(app, "Cid", "500", "CorrectImage");
                 Tap(app, "PointsLabel PaddedLabel \"400\"");
                 app.Do("tap QuestionDisplay");
                 Assert.Contains("QuestionLabel PaddedLabel \"Q3\"", app.Screen);
                 Assert.DoesNotContain("AnswerLabel", app.Screen);
                 app.Do("pinch QuestionDisplay");
-                Assert.DoesNotContain("PaddedLabel \"400\"", app.Screen);
 
-                Answer(app, "Cid", "500", "CorrectImage");
                 string screen = app.Do("wait 10");
                 Assert.Contains("== WinScreen ==", screen);
+                Assert.Single(Application.Current.MainPage.Navigation.NavigationStack.OfType<WinScreen>());
                 Assert.Contains("team1Name PaddedLabel \"Bob & Cid\"", screen);
                 Assert.Contains("team1Score PaddedLabel \"200\"", screen);
                 Assert.Contains("team2Name PaddedLabel \"Ann\"", screen);

@@ -118,6 +118,13 @@ namespace ValbeVel.Tests
                 Assert.Equal(new[] { 300, -100 }, resumed.TeamScores);
                 Assert.Equal(new[] { true, true, false, true, true }, resumed.Game.Categories[1]._questionsAvailable);
                 Assert.All(resumed.Game.Categories[0]._questionsAvailable, Assert.True);
+
+                // A state with no team scores keeps its empty line, so the game is still found.
+                var noScores = PlayedState();
+                noScores.TeamScores.Clear();
+                resumed = aState.Deserialize(noScores.Serialize());
+                Assert.Equal("Getting Started", resumed.Game.Name);
+                Assert.False(resumed.Game.Categories[1]._questionsAvailable[2]);
             }
         }
 

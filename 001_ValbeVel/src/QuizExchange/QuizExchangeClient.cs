@@ -129,7 +129,9 @@ namespace ValbeVel.QuizExchange
 
             if (SavedList != null)
             {
-                ListCache = SavedList;
+                ListCache.Clear();
+                foreach (var item in SavedList)
+                    ListCache.Add(item.Key, item.Value);
                 if (updatedEvent != null)
                     updatedEvent(ListCache);
             }
@@ -223,7 +225,9 @@ namespace ValbeVel.QuizExchange
 
         async void DownloadQuiz(long QuizId, QuizDownloadResponse DownloadedQuiz, QuizDownloadedEvent searchComplete)
         {
-            await DownloadQuizFromServer(QuizId, DownloadedQuiz);
+            // A failed download hands on no quiz, not the one downloaded before it.
+            if (!await DownloadQuizFromServer(QuizId, DownloadedQuiz))
+                DownloadedQuiz = new QuizDownloadResponse();
 
             if (QuizDownloaded != null)
                 QuizDownloaded(QuizId, DownloadedQuiz.SerializedQuiz, DownloadedQuiz.UpVoted, DownloadedQuiz.DownVoted, DownloadedQuiz.Flagged);

@@ -61,6 +61,21 @@ namespace ValbeVel.Screens
                 this.searchingIndicator.IsVisible = false;
         }
 
+        // The client outlives this screen: downloads reach the screen only while it shows.
+        // The constructor has subscribed already, so the handler is taken off before it is added.
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            _quizExchange.QuizDownloaded -= _quizExchange_QuizDownloaded;
+            _quizExchange.QuizDownloaded += _quizExchange_QuizDownloaded;
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            _quizExchange.QuizDownloaded -= _quizExchange_QuizDownloaded;
+        }
+
         async void CancelTapRecognizer_Tapped(object sender, System.EventArgs e)
         {
             await Navigation.PopAsync(true);

@@ -115,6 +115,27 @@ namespace ValbeVel.Screens
             }
         }
 
+        // The client outlives this screen: its events reach the screen only while it shows.
+        // The constructor has subscribed already, so each is taken off before it is added.
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            _quizExchange.TopicsUpdated -= quizExchange_TopicsUpdated;
+            _quizExchange.AudiencesUpdated -= quizExchange_AudiencesUpdated;
+            _quizExchange.SearchComplete -= _quizExchange_SearchComplete;
+            _quizExchange.TopicsUpdated += quizExchange_TopicsUpdated;
+            _quizExchange.AudiencesUpdated += quizExchange_AudiencesUpdated;
+            _quizExchange.SearchComplete += _quizExchange_SearchComplete;
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            _quizExchange.TopicsUpdated -= quizExchange_TopicsUpdated;
+            _quizExchange.AudiencesUpdated -= quizExchange_AudiencesUpdated;
+            _quizExchange.SearchComplete -= _quizExchange_SearchComplete;
+        }
+
         private async void CancelTapRecognizer_Tapped(object sender, EventArgs e)
         {
             await this.Navigation.PopAsync(true);

@@ -13,8 +13,8 @@ namespace ValbeVel.Screens
 	{
 		ValbeVel.QuizExchange.QuizExchangeClient _quizExchange;
 
-		Dictionary<long, string> _topicsList;
-		Dictionary<long, string> _audiencesList;
+		Dictionary<long, string> _topicsList = new Dictionary<long, string>();
+		Dictionary<long, string> _audiencesList = new Dictionary<long, string>();
 		List<string> _newTopics = new List<string>();
 		List<string> _newAudiences = new List<string>();
 
@@ -274,8 +274,8 @@ namespace ValbeVel.Screens
 		private void UpdateButtonAvailability()
 		{
 			// Only if we have selected at least 1 topic and 1 audience...
-			if ((_selectedAudiences.Count > 0 || _newAudiences.Count > 0) &&
-				(_selectedTopics.Count > 0 || _newTopics.Count > 0) &&
+			if ((_selectedAudiences.Count > 0 || _newAudiences.Any(_selectedAudienceNames.Contains)) &&
+				(_selectedTopics.Count > 0 || _newTopics.Any(_selectedTopicNames.Contains)) &&
 			    !String.IsNullOrEmpty(authorBox.Text))
 			{
 				UploadButton.IsEnabled = true;
