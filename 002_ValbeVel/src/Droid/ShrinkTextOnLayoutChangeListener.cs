@@ -38,7 +38,7 @@ namespace ValbeVel.Droid
             if (textView.Width <= 0 || textView.Height <= 0 || textView.Text.Length == 0)
                 return; // not laid out yet
 
-            int Lines = 3;
+            int Lines = 0; // A single-line label keeps its one line
             string LongestLine = "";
             string PreargedText = "";
 
