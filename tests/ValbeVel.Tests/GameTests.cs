@@ -154,6 +154,7 @@ namespace ValbeVel.Tests
                 Assert.Contains("QuestionLabel PaddedLabel \"Q3\"", app.Screen);
                 Assert.DoesNotContain("AnswerLabel", app.Screen);
                 app.Do("pinch QuestionDisplay");
+                Assert.DoesNotContain("PaddedLabel \"400\"", app.Screen);
 
                 string screen = app.Do("wait 10");
                 Assert.Contains("== WinScreen ==", screen);
