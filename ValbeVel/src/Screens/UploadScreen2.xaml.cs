@@ -5,6 +5,14 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ValbeVel.QuizExchange.Models;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using Acr.UserDialogs;
+using Octane.Xamarin.Forms.VideoPlayer;
+using ValbeVel.Entity;
+using ValbeVel.Association;
+using Newtonsoft.Json;
+using ValbeVel.Utilities;
 
 namespace ValbeVel.Screens
 {
