@@ -40,9 +40,9 @@ namespace ValbeVel
 
         public void Deselect()
         {
-            foreach (var var in _multiSelected)
+            foreach (var model in _multiSelected)
             {
-                var.SetColors(false);
+                model.SetColors(false);
             }
             _multiSelected.Clear();
             if (this._list.SelectedItem != null)
@@ -79,18 +79,18 @@ namespace ValbeVel
 
         public void ToggleItemSelected(string Item)
         {
-            foreach (var var in _list.ItemsSource)
+            foreach (var model in _list.ItemsSource)
             {
-                if (((MyModel)var).Text == Item)
+                if (((MyModel)model).Text == Item)
                 {
                     if (this.GetType().Name.ToUpper().Contains("MULTI"))
                     {
-                        List_ItemSelectedMulti(this, new ItemTappedEventArgs(null, (MyModel)var));
+                        List_ItemSelectedMulti(this, new ItemTappedEventArgs(null, model));
                     }
                     else
                     {
 
-                        List_ItemTapped(this, new ItemTappedEventArgs(null, (MyModel)var));
+                        List_ItemTapped(this, new ItemTappedEventArgs(null, model));
                     }
                 }
             }
@@ -102,9 +102,9 @@ namespace ValbeVel
 
             _selected = (MyModel)e.Item;
 
-            foreach (var var in _list.ItemsSource)
+            foreach (var model in _list.ItemsSource)
             {
-                ((MyModel)var).SetColorsMultiSelect(false);
+                ((MyModel)model).SetColorsMultiSelect(false);
             }
 
             _selected.SetColors(true);
@@ -119,15 +119,15 @@ namespace ValbeVel
         {
             if (e.Item == null) return;
 
-            MyModel var = (MyModel)e.Item;
+            MyModel model = (MyModel)e.Item;
 
-            if (_multiSelected.Contains(var))
+            if (_multiSelected.Contains(model))
             {
-                _multiSelected.Remove(var);
+                _multiSelected.Remove(model);
             }
             else
             {
-                _multiSelected.Add(var);
+                _multiSelected.Add(model);
 
             }
 

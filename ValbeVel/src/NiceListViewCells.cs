@@ -9,7 +9,7 @@ namespace ValbeVel
     {
         public MyCell(NiceListView model, bool CanDelete)
         {
-            var Label = new Label
+            var label = new Label
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand,
@@ -19,24 +19,24 @@ namespace ValbeVel
                 FontSize = (double)new FontSizeConverter().ConvertFromInvariantString("Small")
             };
 
-            Label.SetBinding(Label.BackgroundColorProperty, "BackgroundColor");
-            Label.SetBinding(Label.TextColorProperty, "TextColor");
-            Label.SetBinding(Label.TextProperty, "Text");
+            label.SetBinding(Label.BackgroundColorProperty, "BackgroundColor");
+            label.SetBinding(Label.TextColorProperty, "TextColor");
+            label.SetBinding(Label.TextProperty, "Text");
 
             switch (Device.RuntimePlatform)
             {
                 case Device.iOS:
-                    Label.FontFamily = "MrsKate";
+                    label.FontFamily = "MrsKate";
                     break;
                 case Device.Android:
-                    Label.FontFamily = "MrsKate.ttf#MrsKate";
+                    label.FontFamily = "MrsKate.ttf#MrsKate";
                     break;
                 case Device.UWP:
-                    Label.FontFamily = "Assets/Fonts/MrsKate.ttf#MrsKate";
+                    label.FontFamily = "Assets/Fonts/MrsKate.ttf#MrsKate";
                     break;
             }
 
-            Label.SizeChanged += Label_SizeChanged;
+            label.SizeChanged += Label_SizeChanged;
 
             if (CanDelete)
             {
@@ -50,7 +50,7 @@ namespace ValbeVel
 
                 this.ContextActions.Add(del);
             }
-            this.View = Label;
+            this.View = label;
 
         }
 

@@ -29,7 +29,7 @@ namespace ValbeVel
 
         public StartPage()
         {
-            Initalise();
+            Initialise();
         }
 
         public StartPage(cSubscriptions Subscriptions, QuizExchangeClient QuizExchangeClient)
@@ -39,10 +39,10 @@ namespace ValbeVel
 
             _quizExchange = QuizExchangeClient;
 
-            Initalise();
+            Initialise();
         }
 
-        private void Initalise()
+        private void Initialise()
         {
             InitializeComponent();
 
@@ -53,33 +53,33 @@ namespace ValbeVel
             GamesList.ItemSelected += GamesList_ItemSelected;
             GamesList.ItemDeleted += GamesList_ItemDeleted;
 
-            TapGestureRecognizer etbl = new TapGestureRecognizer();
-            etbl.Tapped += EditTeamTapRecognizer_Tapped;
-            EditTeamButton.GestureRecognizers.Add(etbl);
+            TapGestureRecognizer editTeamTap = new TapGestureRecognizer();
+            editTeamTap.Tapped += EditTeamTapRecognizer_Tapped;
+            EditTeamButton.GestureRecognizers.Add(editTeamTap);
 
-            TapGestureRecognizer atbl = new TapGestureRecognizer();
-            atbl.Tapped += AddTeamTapRecognizer_Tapped;
-            AddTeamButton.GestureRecognizers.Add(atbl);
+            TapGestureRecognizer addTeamTap = new TapGestureRecognizer();
+            addTeamTap.Tapped += AddTeamTapRecognizer_Tapped;
+            AddTeamButton.GestureRecognizers.Add(addTeamTap);
 
-            TapGestureRecognizer btbl = new TapGestureRecognizer();
-            btbl.Tapped += EditGameTapRecognizer_Tapped;
-            EditGameButton.GestureRecognizers.Add(btbl);
+            TapGestureRecognizer editGameTap = new TapGestureRecognizer();
+            editGameTap.Tapped += EditGameTapRecognizer_Tapped;
+            EditGameButton.GestureRecognizers.Add(editGameTap);
 
-            TapGestureRecognizer ctbl = new TapGestureRecognizer();
-            ctbl.Tapped += AddGameTapRecognizer_Tapped;
-            AddGameButton.GestureRecognizers.Add(ctbl);
+            TapGestureRecognizer addGameTap = new TapGestureRecognizer();
+            addGameTap.Tapped += AddGameTapRecognizer_Tapped;
+            AddGameButton.GestureRecognizers.Add(addGameTap);
 
-            TapGestureRecognizer mtbl = new TapGestureRecognizer();
-            mtbl.Tapped += PlayTapRecognizer_Tapped;
-            PlayButton.GestureRecognizers.Add(mtbl);
+            TapGestureRecognizer playTap = new TapGestureRecognizer();
+            playTap.Tapped += PlayTapRecognizer_Tapped;
+            PlayButton.GestureRecognizers.Add(playTap);
 
-            TapGestureRecognizer stbl = new TapGestureRecognizer();
-            stbl.Tapped += SubscribeTapRecognizer_Tapped;
-            SubscribeButton.GestureRecognizers.Add(stbl);
+            TapGestureRecognizer subscribeTap = new TapGestureRecognizer();
+            subscribeTap.Tapped += SubscribeTapRecognizer_Tapped;
+            SubscribeButton.GestureRecognizers.Add(subscribeTap);
 
-            TapGestureRecognizer rbtl = new TapGestureRecognizer();
-            rbtl.Tapped += DownloadTapRecognizer_Tapped;
-            DownloadButton.GestureRecognizers.Add(rbtl);
+            TapGestureRecognizer downloadTap = new TapGestureRecognizer();
+            downloadTap.Tapped += DownloadTapRecognizer_Tapped;
+            DownloadButton.GestureRecognizers.Add(downloadTap);
 
             // Make sure storage is initialised for the current language
             DependencyService.Get<iStorage>().EnsureInitialised(Strings.LanguageCode);

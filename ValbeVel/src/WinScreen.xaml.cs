@@ -21,7 +21,7 @@ namespace ValbeVel
             NavigationPage.SetHasNavigationBar(this, false);
             _state = State;
 
-            _results = DeteminePlacings(State);
+            _results = DeterminePlacings(State);
             BuildScreen(_results);
 
             //tap to continue
@@ -143,7 +143,7 @@ namespace ValbeVel
         /// Find each team with the highest, second-highest and third-highest 
         /// scores in state and return them in place order.
         /// </summary>
-        private List<KeyValuePair<string, int>> DeteminePlacings(aState state)
+        private List<KeyValuePair<string, int>> DeterminePlacings(aState state)
         {
             string firstPlaceNames = "";
             string secondPlaceNames = "";

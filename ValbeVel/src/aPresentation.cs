@@ -64,15 +64,15 @@ namespace ValbeVel
         {
             try
             {
-                var memoryStream2 = new MemoryStream((int)image.Length);
-                CopyStream(image, memoryStream2);
-                memoryStream2.Flush();
-                memoryStream2.Seek(0, SeekOrigin.Begin);
+                var memoryStream = new MemoryStream((int)image.Length);
+                CopyStream(image, memoryStream);
+                memoryStream.Flush();
+                memoryStream.Seek(0, SeekOrigin.Begin);
                 
                 // base64 encode the file
                 // Note images of larger size will cause it to bomb out with "An attempt was made to access a socket in a way forbidden by its access permissions"
                 // So split it up into smaller chunks.
-                return ConvertLargeFile(memoryStream2); 
+                return ConvertLargeFile(memoryStream); 
             }
             catch (Exception ex)
             {

@@ -40,7 +40,7 @@ namespace ValbeVel.Droid
 
             int Lines = 0; // A single-line label keeps its one line
             string LongestLine = "";
-            string PreargedText = "";
+            string PrearrangedText = "";
 
             if (textView.MaxLines > 1)
             {
@@ -78,12 +78,12 @@ namespace ValbeVel.Droid
                         LongestLine = Line;
                     }
                 }
-                PreargedText = string.Join(Environment.NewLine, Text.ToArray());
+                PrearrangedText = string.Join(Environment.NewLine, Text.ToArray());
             }
             else
             {
                 LongestLine = textView.Text;
-                PreargedText = textView.Text;
+                PrearrangedText = textView.Text;
             }
 
             var TextPaint = textView.Paint;
@@ -101,7 +101,7 @@ namespace ValbeVel.Droid
                 newPaint.TextSize = textsize;
                 int Width = (int)Math.Round((double)(newPaint.MeasureText(LongestLine)));
 
-                if (Width >= textView.Width || getTextHeight(PreargedText, TextPaint, Width, textsize) >= textView.Height) {
+                if (Width >= textView.Width || getTextHeight(PrearrangedText, TextPaint, Width, textsize) >= textView.Height) {
                     low = textsize;
                 }else {
                     high = textsize;

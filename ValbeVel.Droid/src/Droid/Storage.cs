@@ -18,8 +18,8 @@ namespace ValbeVel.Droid
         {
             List<string> GameList = new List<string>();
 
-            var d = System.IO.Directory.GetFiles(GetDocPath(), "*.ValbeVelGame");
-            foreach (string GameFileAndPath in d)
+            var GameFiles = System.IO.Directory.GetFiles(GetDocPath(), "*.ValbeVelGame");
+            foreach (string GameFileAndPath in GameFiles)
             {
                 string GameFile = System.IO.Path.GetFileNameWithoutExtension(GameFileAndPath);
                 GameList.Add(GameFile);
@@ -75,8 +75,8 @@ namespace ValbeVel.Droid
         {
             List<string> GroupList = new List<string>();
 
-            var d = System.IO.Directory.GetFiles(GetDocPath(), "*.ValbeVelClass");
-            foreach (string GroupFileAndPath in d)
+            var GroupFiles = System.IO.Directory.GetFiles(GetDocPath(), "*.ValbeVelClass");
+            foreach (string GroupFileAndPath in GroupFiles)
             {
                 string GroupFile = System.IO.Path.GetFileNameWithoutExtension(GroupFileAndPath);
                 GroupList.Add(GroupFile);

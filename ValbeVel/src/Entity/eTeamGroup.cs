@@ -67,14 +67,14 @@ namespace ValbeVel.Entity
             {
                 // A missing class, name or teams element causes a null reference, which is
                 // rethrown as a parse failure with the original as the inner exception.
-                XDocument GameDoc = XDocument.Parse(ClassFile);
-                newClass.GroupName = GameDoc.Element(XName.Get("class", "http://valbevel.velroza.example/serialization/class")).Element(XName.Get("name", "http://valbevel.velroza.example/serialization/class")).Value;
+                XDocument ClassDoc = XDocument.Parse(ClassFile);
+                newClass.GroupName = ClassDoc.Element(XName.Get("class", "http://valbevel.velroza.example/serialization/class")).Element(XName.Get("name", "http://valbevel.velroza.example/serialization/class")).Value;
                 newClass.Teams = new List<string>();
                 // An empty teams element gives an empty list, and team elements outside the
                 // namespace are ignored.
-                foreach (XElement attr in GameDoc.Element(XName.Get("class", "http://valbevel.velroza.example/serialization/class")).Element(XName.Get("teams", "http://valbevel.velroza.example/serialization/class")).Elements(XName.Get("team", "http://valbevel.velroza.example/serialization/class")))
+                foreach (XElement team in ClassDoc.Element(XName.Get("class", "http://valbevel.velroza.example/serialization/class")).Element(XName.Get("teams", "http://valbevel.velroza.example/serialization/class")).Elements(XName.Get("team", "http://valbevel.velroza.example/serialization/class")))
                 {
-                    newClass.Teams.Add(attr.Value);
+                    newClass.Teams.Add(team.Value);
                 }
 
                 return newClass;

@@ -223,7 +223,7 @@ namespace ValbeVel.QuizExchange
             DownloadQuiz(QuizId, _downloadedQuiz, QuizDownloaded);
         }
 
-        async void DownloadQuiz(long QuizId, QuizDownloadResponse DownloadedQuiz, QuizDownloadedEvent searchComplete)
+        async void DownloadQuiz(long QuizId, QuizDownloadResponse DownloadedQuiz, QuizDownloadedEvent quizDownloaded)
         {
             // A failed download hands on no quiz, not the one downloaded before it.
             if (!await DownloadQuizFromServer(QuizId, DownloadedQuiz))

@@ -25,8 +25,8 @@ namespace ValbeVel.Screens
             Topics,
             Audiences
         }
-        public delegate void ItemSelecteEvent(long ItemValue, string ItemText);
-        public event ItemSelecteEvent ItemSelected;
+        public delegate void ItemSelectedEvent(long ItemValue, string ItemText);
+        public event ItemSelectedEvent ItemSelected;
         /// <summary>
         /// Latest key-to-text map from the client, kept so that a selected text can be turned back
         /// into its key.

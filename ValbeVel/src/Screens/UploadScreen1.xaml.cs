@@ -81,8 +81,8 @@ namespace ValbeVel.Screens
             _uploadRequest.Category = _selectedCategoryId;
             _uploadRequest.Description = descriptionBox.Text;
             _uploadRequest.Tags = TagList.ToString();
-            UploadScreen2 uploadScreen1 = new UploadScreen2(_quizExchange, _uploadRequest);
-            Navigation.PushAsync(uploadScreen1);
+            UploadScreen2 uploadScreen2 = new UploadScreen2(_quizExchange, _uploadRequest);
+            Navigation.PushAsync(uploadScreen2);
         }
 
         async void CancelTapRecognizer_Tapped(object sender, EventArgs e)
