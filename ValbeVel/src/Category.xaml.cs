@@ -76,7 +76,7 @@ namespace ValbeVel
 
             CategoryGrid.Children.Add(_titleLabel, 0, 0);
 
-            for (var i = 0; i < 5; i++)
+            for (var i = 0; i < Entity.eCategory.QUESTIONS_PER_CATEGORY; i++)
             {
                 CategoryGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(10, GridUnitType.Star) });
 
@@ -244,7 +244,7 @@ namespace ValbeVel
 
             QuestionLabel.OriginalLocation = new Rectangle(QuestionLabel.X, QuestionLabel.Y, QuestionLabel.Width, QuestionLabel.Height);
 
-            var SCROLL_SPEED = (uint)500;
+            uint SCROLL_SPEED = 500;
 
             double Yoffset = 0, Xoffset = QuestionLabel.X;
             VisualElement CurVis = (VisualElement)QuestionLabel.Parent;

@@ -20,9 +20,6 @@ namespace ValbeVel
         /// <param name="labelToRefresh"></param>
         public static void RefreshFontSize(Label labelToRefresh)
         {
-            double Redraw = labelToRefresh.Width;
-            Redraw = labelToRefresh.Height;
-
             // Remove and readd the effect.
             Effect e = null;
             foreach (var effect in labelToRefresh.Effects)
@@ -126,8 +123,7 @@ namespace ValbeVel
                     Array.Copy(temp, chunk, chunk.Length);
                 }
 
-                string temp64 = Convert.ToBase64String(isLast ? chunk : temp);
-                sb.Append(temp64);
+                sb.Append(Convert.ToBase64String(isLast ? chunk : temp));
             }
             inputStream.Dispose();
             return sb.ToString();

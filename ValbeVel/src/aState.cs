@@ -86,8 +86,7 @@ namespace ValbeVel
             
             var ret = new StringBuilder();
 
-            DateTime stamp = DateTime.Now;
-            stamp = stamp.AddMinutes(STATE_FRESHNESS_MINUTES);
+            DateTime stamp = DateTime.Now.AddMinutes(STATE_FRESHNESS_MINUTES);
             ret.AppendLine(stamp.ToString());
             ret.AppendLine(GroupName);
             ret.AppendLine(String.Join(UNIT_SEPARATOR, TeamScores.ToArray()));

@@ -20,8 +20,6 @@ namespace ValbeVel.Droid
         {
             if (!(Control is TextView control))
                 return;
-            var widthConstraint = ValbeVel.SizeFontToFitEffect.GetWidth(Element);
-            var heightConstraint = ValbeVel.SizeFontToFitEffect.GetHeight(Element);
 
             var MultiLine = ValbeVel.SizeFontToFitEffect.GetMultiLine(Element);
 

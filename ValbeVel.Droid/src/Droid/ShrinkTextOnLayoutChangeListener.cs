@@ -49,7 +49,7 @@ namespace ValbeVel.Droid
 
                 //Work out how many lines we have
                 Lines = (int)Math.Round((double)OrgWords.Length / 8, MidpointRounding.AwayFromZero) + 1;
-                int WordsPerLine = (int)Math.Round((double)OrgWords.Length / (double)Lines, MidpointRounding.AwayFromZero);
+                int WordsPerLine = (int)Math.Round((double)OrgWords.Length / Lines, MidpointRounding.AwayFromZero);
 
                 //Insert line breaks
                 List<string> Text = new List<string>();
@@ -99,7 +99,7 @@ namespace ValbeVel.Droid
             {
                 textsize = (low + high) / 2f;
                 newPaint.TextSize = textsize;
-                int Width = (int)Math.Round((double)(newPaint.MeasureText(LongestLine)));
+                int Width = (int)Math.Round(newPaint.MeasureText(LongestLine));
 
                 if (Width >= textView.Width || getTextHeight(PrearrangedText, TextPaint, Width, textsize) >= textView.Height) {
                     low = textsize;

@@ -89,9 +89,8 @@ namespace ValbeVel.Entity
         public void SetQuestion(int QuestionIndex, string Question, string Answer)
         {
             // Points follow the slot position, so index 2 gets 300.
-            int[] defaultPoints = { 100, 200, 300, 400, 500 };
             if (QuestionIndex < 0 || QuestionIndex >= QUESTIONS_PER_CATEGORY) throw new System.IndexOutOfRangeException("QuestionIndex must be between 0 and " + QUESTIONS_PER_CATEGORY);
-            SetQuestion(QuestionIndex, Question, Answer, defaultPoints[QuestionIndex]);
+            SetQuestion(QuestionIndex, Question, Answer, aState.DEFAULT_POINTS[QuestionIndex]);
         }
 
         public void CloseQuestion(int QuestionIndex)

@@ -96,24 +96,23 @@ namespace ValbeVel.Entity
         {
             try
             {
-                eGame Game = this;
                 XNamespace ns = "http://valbevel.velroza.example/serialization/game";
                 XDocument GameDoc = new XDocument(new XDeclaration("1.0", "UTF-8", "yes"));
                 // Dates are written in the round-trip "o" format so that DateTime.Parse in
                 // Deserialise can read them back; MinValue is written as well when the game was
                 // never uploaded.
                 XElement gameElement = new XElement(ns + "game",
-                                        new XElement(ns + "name", Game.Name),
-                                        new XElement(ns + "identifier", Game.Identifier),
-                                        new XElement(ns + "creator", Game.OriginalCreator),
-                                        new XElement(ns + "uploadDate", Game.UploadDate.ToString("o"))
+                                        new XElement(ns + "name", Name),
+                                        new XElement(ns + "identifier", Identifier),
+                                        new XElement(ns + "creator", OriginalCreator),
+                                        new XElement(ns + "uploadDate", UploadDate.ToString("o"))
                                         );
                 GameDoc.Add(gameElement);
 
                 XElement gameBoardElement = new XElement(ns + "gameBoard");
                 gameElement.Add(gameBoardElement);
                 // Loop through categories to add as elements to the game board.
-                foreach (eCategory cat in Game.Categories)
+                foreach (eCategory cat in Categories)
                 {
                     XElement categoryElement = new XElement(ns + "category",
                                                     new XElement(ns + "name", cat.Title)

@@ -72,8 +72,7 @@ namespace ValbeVel.Screens
         {
             this._list = UpdatedList;
 
-            var BuildList = new List<string>(UpdatedList.Values);
-            ListPicker.ItemsSource = BuildList;
+            ListPicker.ItemsSource = new List<string>(UpdatedList.Values);
         }
 
         private void ListPicker_ItemSelected(string SelectedItem)

@@ -36,7 +36,7 @@ namespace ValbeVel.Screens
 			_quizExchange = QuizExchangeClient;
 			// Subscribed before RefreshCategories is called, so the first list the client delivers
 			// reaches this page.
-			_quizExchange.CategoriesUpdated += new QuizExchangeClient.ListUpdatedEvent (_quizExchange_CategoriesUpdated);
+			_quizExchange.CategoriesUpdated += _quizExchange_CategoriesUpdated;
 
 			var cancelTapRecognizer = new TapGestureRecognizer ();
 			cancelTapRecognizer.Tapped += CancelTapRecognizer_Tapped;
@@ -107,8 +107,7 @@ namespace ValbeVel.Screens
 			// The dictionary is kept so that a selected name can later be turned back into its
 			// category id.
 			_categoriesList = UpdatedList;
-			List<string> ListData = new List<string>( UpdatedList.Values );
-			this.CategoriesList.ItemsSource = ListData;
+			this.CategoriesList.ItemsSource = new List<string>( UpdatedList.Values );
 		}
 
 

@@ -81,8 +81,7 @@ namespace ValbeVel.Screens
             _selectedTopics.Clear();
             _topicsList = UpdatedList;
 
-            List<string> topics = new List<string>(UpdatedList.Values);
-            TopicList.ItemsSource = topics;
+            TopicList.ItemsSource = new List<string>(UpdatedList.Values);
         }
 
         private void quizExchange_AudiencesUpdated(Dictionary<long, string> UpdatedList)
@@ -90,8 +89,7 @@ namespace ValbeVel.Screens
             _selectedAudiences.Clear();
             _audiencesList = UpdatedList;
 
-            List<string> audiences = new List<string>(UpdatedList.Values);
-            AudienceList.ItemsSource = audiences;
+            AudienceList.ItemsSource = new List<string>(UpdatedList.Values);
         }
 
         private void SearchTapRecognizer_Tapped(object sender, EventArgs e)

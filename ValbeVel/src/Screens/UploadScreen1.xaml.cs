@@ -58,8 +58,7 @@ namespace ValbeVel.Screens
         {
             _selectedCategoryId = -1;
             _categoriesList = UpdatedList;
-            List<string> tempList = new List<string>(UpdatedList.Values);
-            CategoriesList.ItemsSource = tempList;
+            CategoriesList.ItemsSource = new List<string>(UpdatedList.Values);
             UpdateButtonAvailability();
         }
 
