@@ -465,7 +465,7 @@ namespace ValbeVel
                 };
 
                 Constraint vertical = Constraint.RelativeToParent((RelativeLayout parent) => { return ((parent.Height / (teamNames.Count + 1)) * (placard.TeamNumber + 1)) - ((parent.Height * 0.12) / 2); });
-                Constraint vertical2 = Constraint.RelativeToParent((RelativeLayout parent) => { return (parent.Height/(teamNames.Count) * (placard.TeamNumber)); });
+                Constraint verticalStacked = Constraint.RelativeToParent((RelativeLayout parent) => { return (parent.Height/(teamNames.Count) * (placard.TeamNumber)); });
 
 
                 TapGestureRecognizer tap = new TapGestureRecognizer();
@@ -475,7 +475,7 @@ namespace ValbeVel
                 side.Children.Add(
                     placard,
                     Constraint.Constant(0),
-                    teamNames.Count == 8 ? vertical2 : vertical,
+                    teamNames.Count == 8 ? verticalStacked : vertical,
                     Constraint.RelativeToParent((RelativeLayout parent) => { return parent.Width * 1.15; }),
                     Constraint.RelativeToParent((RelativeLayout parent) => { return parent.Height * 0.12; })
                 );
